@@ -484,7 +484,9 @@ namespace niconicoSeigaGetter
                     // state updates still find their row.
                     if (info.State != (int)SearchWordInfo.ProcessingState.Processing)
                     {
-                        dataGridView1.Rows.Remove(row);
+                        // Removed from the bound list, which removes the row too. Mono's grid
+                        // removes only the row from Rows.Remove and leaves the list behind.
+                        bindingList.Remove(info);
                     }
                 }
             }
@@ -745,8 +747,9 @@ namespace niconicoSeigaGetter
                     if (searchType == SearchType.Keyword)
                     {
                         // The href must match the encoded form exactly, so the keyword is encoded
-                        // here the same way the page encodes it.
-                        pattern2 = @"<a href=""/search/" + string.Format("{0:s}", HttpUtility.UrlEncode(searchWord)) + @"\?track=seiga_illust_keyword&target=illust"">" + @"イラスト\(([0-9]+)\)</a></div>";
+                        // here the same way the page encodes it, then escaped so that characters
+                        // such as '+' and '(' match literally.
+                        pattern2 = @"<a href=""/search/" + string.Format("{0:s}", Regex.Escape(HttpUtility.UrlEncode(searchWord))) + @"\?track=seiga_illust_keyword&target=illust"">" + @"イラスト\(([0-9]+)\)</a></div>";
                     }
                     else if (searchType == SearchType.Tag)
                     {
