@@ -29,7 +29,11 @@ namespace niconicoSeigaGetter.Tests
 
         public void Dispose()
         {
-            process.Kill();
+            // A stand-in that was already running on the port makes this one exit at once.
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
         }
     }
 
