@@ -19,6 +19,7 @@ import secrets
 import ssl
 import subprocess
 import sys
+import time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, quote_plus, unquote_plus, urlsplit
 
@@ -37,9 +38,10 @@ def tls_context():
     cert_dir = os.path.join(HERE, "cert")
     cert, key = os.path.join(cert_dir, "cert.pem"), os.path.join(cert_dir, "key.pem")
     if not os.path.exists(cert):
+        # Mono's store files a certificate under its subject, so each new one gets a subject of its own.
         os.makedirs(cert_dir, exist_ok=True)
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650",
-                        "-subj", "/CN=secure.nicovideo.jp", "-addext", "subjectAltName=DNS:secure.nicovideo.jp",
+                        "-subj", "/CN=secure.nicovideo.jp/O=seiga stub %d" % time.time(), "-addext", "subjectAltName=DNS:secure.nicovideo.jp",
                         "-keyout", key, "-out", cert], check=True, capture_output=True)
     subprocess.run(["cert-sync", "--user", cert], check=True, capture_output=True)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
