@@ -498,7 +498,7 @@ namespace niconicoSeigaGetter
             bThreadEnd = false;
 
             // This loop re-shows the account dialog until both the address and the password are
-            // non-empty. Cancelling only shows the dialog again.
+            // non-empty. Cancelling it gives up the start.
             while (string.IsNullOrEmpty(DataManager.GetInstance().MailAddress) || string.IsNullOrEmpty(DataManager.GetInstance().Password))
             {
                 //アカウント情報の入力を促す
@@ -512,6 +512,10 @@ namespace niconicoSeigaGetter
                 {
                     DataManager.GetInstance().MailAddress = accountForm.MailAddress;
                     DataManager.GetInstance().Password = accountForm.Password;
+                }
+                else
+                {
+                    return;
                 }
             }
 
@@ -621,12 +625,17 @@ namespace niconicoSeigaGetter
             do
             {
                 SearchWordInfo info = null;
-                if (safeCollection.Count > 0)
+                // The lock keeps a delete from the UI from emptying the queue between the count
+                // and the read.
+                lock (((ICollection)safeCollection).SyncRoot)
                 {
-                    // The item stays in the queue while it is being processed and is removed only
-                    // afterwards. Searches added from the UI during a run are appended behind it
-                    // and picked up on a later pass.
-                    info = safeCollection[0];
+                    if (safeCollection.Count > 0)
+                    {
+                        // The item stays in the queue while it is being processed and is removed
+                        // only afterwards. Searches added from the UI during a run are appended
+                        // behind it and picked up on a later pass.
+                        info = safeCollection[0];
+                    }
                 }
 
                 if (info == null)
@@ -815,11 +824,12 @@ namespace niconicoSeigaGetter
 
                 // No separator is added here, so FolderPath must already end with one for the
                 // search to get its own subfolder. An illustrator folder is "<ID>_<name>", or
-                // "<ID>_" when no name was found.
-                string folderPath = DataManager.GetInstance().FolderPath + searchWord;
+                // "<ID>_" when no name was found. The name comes from the page and the word from
+                // the user, so both are made into one valid folder name.
+                string folderPath = DataManager.GetInstance().FolderPath + ToFolderName(searchWord);
                 if (searchType == SearchType.IllustratorList)
                 {
-                    folderPath = DataManager.GetInstance().FolderPath + searchWord + "_" + illustratorName;
+                    folderPath = DataManager.GetInstance().FolderPath + ToFolderName(searchWord + "_" + illustratorName);
                 }
 
                 //検索ワードディレクトリ作成
@@ -911,6 +921,13 @@ namespace niconicoSeigaGetter
                 // Clearing the reference lets a later EndThread call skip the Join.
                 thread = null;
             }
+        }
+
+        //フォルダ名に使えない文字を置き換える
+        private static string ToFolderName(string name)
+        {
+            // Separators are among the invalid characters, so the result is a single path segment.
+            return string.Join("_", name.Split(Path.GetInvalidFileNameChars()));
         }
 
         private void buttonSetAccount_Click(object sender, EventArgs e)

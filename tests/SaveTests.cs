@@ -78,6 +78,8 @@ namespace niconicoSeigaGetter.Tests
                 Ui.Add(form, "桜", SearchType.Tag);
                 Ui.Add(form, "2000001", SearchType.IllustratorList);
                 Ui.Add(form, "存在しない", SearchType.Keyword);
+                // This illustrator's name holds a path separator.
+                Ui.Add(form, "2000004", SearchType.IllustratorList);
 
                 // The account dialog comes back until both values are filled.
                 Ui.Answer<AccountForm>(
@@ -97,9 +99,9 @@ namespace niconicoSeigaGetter.Tests
             });
 
             Assert.Equal(Mail, mailShownAgain);
-            string[] folders = { Path.Combine(folder, "青い 海"), Path.Combine(folder, "桜"), Path.Combine(folder, "2000001_山田"), "" };
+            string[] folders = { Path.Combine(folder, "青い 海"), Path.Combine(folder, "桜"), Path.Combine(folder, "2000001_山田"), "", Path.Combine(folder, "2000004_佐々木_ささき") };
             Assert.Equal(folders, rows.Select(row => row.FolderPath));
-            Assert.Equal(new[] { 100, 100, 100, 0 }, rows.Select(row => row.Progress));
+            Assert.Equal(new[] { 100, 100, 100, 0, 100 }, rows.Select(row => row.Progress));
             Assert.All(rows, row => Assert.Equal((int)SearchWordInfo.ProcessingState.Finished, row.State));
             Assert.StartsWith("[絵師:山田]", rows[2].Description);
 
