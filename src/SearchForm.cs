@@ -668,7 +668,7 @@ namespace niconicoSeigaGetter
         private void GetImagesBySearchWord(SearchWordInfo info)
         {
             int nPage = 1;
-            int imagesCountInPage = 5000;
+            int nSleepTime = 5000;
             Random rand = new Random();
 
             SearchType searchType = info.SearchType;
@@ -877,8 +877,8 @@ namespace niconicoSeigaGetter
                     }
 
                     //読み込み遅延調整
-                    imagesCountInPage = rand.Next(1000, 5000);
-                    Thread.Sleep(imagesCountInPage);
+                    nSleepTime = rand.Next(1000, 5000);
+                    Thread.Sleep(nSleepTime);
 
                     //処理中止確認
                     if (bThreadEnd)
