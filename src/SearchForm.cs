@@ -792,11 +792,11 @@ namespace niconicoSeigaGetter
 
                 //ユーザー情報を抽出
                 List<string> listUrlUser = new List<string>();
-                List<string> listThumbnailQuality = new List<string>();
+                List<string> listThumbnailNumber = new List<string>();
                 {
-                    // Group 1 is the image page path and group 2 is the numeric thumbnail ID that
-                    // is passed on as the quality argument. Keyword results carry an extra track
-                    // parameter, so that case uses its own pattern.
+                    // Group 1 is the image page path and group 2 is the thumbnail number that
+                    // names the image to fetch. Keyword results carry an extra track parameter,
+                    // so that case uses its own pattern.
                     string pattern3 = @"<a href=""(/seiga/im[0-9]{6,8})"" ><img src=""http://lohas\.nicoseiga\.jp/thumb/([0-9]{6,8})q\?([0-9]{10})?"" alt="""">";
                     if (searchType == SearchType.Keyword)
                     {
@@ -813,7 +813,7 @@ namespace niconicoSeigaGetter
                         listUrlUser.Add(urlUser);
 
                         //サムネイル番号を取得
-                        listThumbnailQuality.Add(match.Groups[2].Value);
+                        listThumbnailNumber.Add(match.Groups[2].Value);
                     }
                 }
 
@@ -844,10 +844,10 @@ namespace niconicoSeigaGetter
                     string urlUser = listUrlUser[i];
                     // Both lists are filled together from the same match, so index i refers to the
                     // same image in each.
-                    string thumbnailQuality = listThumbnailQuality[i];
+                    string thumbnailNumber = listThumbnailNumber[i];
 
                     //サムネイル画像取得
-                    bool bRes = NiconicoSeigaHelper.GetImage(urlUser, thumbnailQuality, cookieContainer, folderPath);
+                    bool bRes = NiconicoSeigaHelper.GetImage(urlUser, thumbnailNumber, cookieContainer, folderPath);
 
                     // The count goes up even when the save fails. Failures are only logged, so the
                     // progress figure counts attempts.
