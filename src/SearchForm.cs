@@ -736,12 +736,12 @@ namespace niconicoSeigaGetter
                     // The search word is placed into the pattern as it stands, so it is expected
                     // to be the numeric illustrator ID. If no name is found, illustratorName stays
                     // empty.
-                    string pattern4 = string.Format(@"<a id=""nicodic_user_{0:s}"" title=""([^""]+)""", info.SearchWord);
-                    Regex regex4 = new Regex(pattern4, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                    MatchCollection matches4 = regex4.Matches(html);
+                    string patternIllustrator = string.Format(@"<a id=""nicodic_user_{0:s}"" title=""([^""]+)""", info.SearchWord);
+                    Regex regexIllustrator = new Regex(patternIllustrator, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    MatchCollection matchesIllustrator = regexIllustrator.Matches(html);
 
                     //データが見つかれば繰り返し
-                    foreach (Match match in matches4)
+                    foreach (Match match in matchesIllustrator)
                     {
                         illustratorName = match.Groups[1].Value;
                         break;
@@ -751,29 +751,29 @@ namespace niconicoSeigaGetter
                 //総画像数を取得
                 int nImagesCountTotal = 0;
                 {
-                    string pattern2 = "";
+                    string patternTotal = "";
 
                     if (searchType == SearchType.Keyword)
                     {
                         // The href must match the encoded form exactly, so the keyword is encoded
                         // here the same way the page encodes it, then escaped so that characters
                         // such as '+' and '(' match literally.
-                        pattern2 = @"<a href=""/search/" + string.Format("{0:s}", Regex.Escape(HttpUtility.UrlEncode(searchWord))) + @"\?track=seiga_illust_keyword&target=illust"">" + @"イラスト\(([0-9]+)\)</a></div>";
+                        patternTotal = @"<a href=""/search/" + string.Format("{0:s}", Regex.Escape(HttpUtility.UrlEncode(searchWord))) + @"\?track=seiga_illust_keyword&target=illust"">" + @"イラスト\(([0-9]+)\)</a></div>";
                     }
                     else if (searchType == SearchType.Tag)
                     {
-                        pattern2 = @"画像数：<strong class=""search_total"">([0-9]+)件</strong>";
+                        patternTotal = @"画像数：<strong class=""search_total"">([0-9]+)件</strong>";
                     }
                     else if (searchType == SearchType.IllustratorList)
                     {
-                        pattern2 = @"<span class=""title_text"">このユーザーの投稿イラスト一覧&nbsp;\(([0-9]+)枚\)";
+                        patternTotal = @"<span class=""title_text"">このユーザーの投稿イラスト一覧&nbsp;\(([0-9]+)枚\)";
                     }
 
-                    Regex regex2 = new Regex(pattern2, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                    MatchCollection matches2 = regex2.Matches(html);
+                    Regex regexTotal = new Regex(patternTotal, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    MatchCollection matchesTotal = regexTotal.Matches(html);
 
                     //データが見つかれば繰り返し
-                    foreach (Match match in matches2)
+                    foreach (Match match in matchesTotal)
                     {
                         // If the number does not parse, the total stays 0 and the method returns
                         // below.
@@ -797,16 +797,16 @@ namespace niconicoSeigaGetter
                     // Group 1 is the image page path and group 2 is the thumbnail number that
                     // names the image to fetch. Keyword results carry an extra track parameter,
                     // so that case uses its own pattern.
-                    string pattern3 = @"<a href=""(/seiga/im[0-9]{6,8})"" ><img src=""http://lohas\.nicoseiga\.jp/thumb/([0-9]{6,8})q\?([0-9]{10})?"" alt="""">";
+                    string patternImage = @"<a href=""(/seiga/im[0-9]{6,8})"" ><img src=""http://lohas\.nicoseiga\.jp/thumb/([0-9]{6,8})q\?([0-9]{10})?"" alt="""">";
                     if (searchType == SearchType.Keyword)
                     {
-                        pattern3 = @"<a href=""(/seiga/im[0-9]{6,8})\?track=seiga_illust_keyword"" ><img src=""http://lohas\.nicoseiga\.jp/thumb/([0-9]{6,8})q\?([0-9]{10})?"" alt="""">";
+                        patternImage = @"<a href=""(/seiga/im[0-9]{6,8})\?track=seiga_illust_keyword"" ><img src=""http://lohas\.nicoseiga\.jp/thumb/([0-9]{6,8})q\?([0-9]{10})?"" alt="""">";
                     }
-                    Regex regex3 = new Regex(pattern3, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                    MatchCollection matches3 = regex3.Matches(html);
+                    Regex regexImage = new Regex(patternImage, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    MatchCollection matchesImage = regexImage.Matches(html);
 
                     //データが見つかれば繰り返し
-                    foreach (Match match in matches3)
+                    foreach (Match match in matchesImage)
                     {
                         //ユーザーページURLを取得
                         string urlUser = @"http://seiga.nicovideo.jp" + match.Groups[1].Value;
