@@ -710,13 +710,13 @@ namespace niconicoSeigaGetter
                     // When the "next 20" link is rendered as plain nolink text there is no further
                     // page, so this page is the last one. Keyword and tag results come 20 per
                     // page.
-                    endingString = @"<span class=""nolink"">&nbsp;次の" + string.Format("{0:d}", 20) + "件&gt;&gt;</span>";
+                    endingString = @"<span class=""nolink"">&nbsp;次の20件&gt;&gt;</span>";
                 }
                 else if (searchType == SearchType.IllustratorList)
                 {
                     // Illustrator lists come 25 per page, so the last-page marker carries a
                     // different count.
-                    endingString = @"<span class=""nolink"">&nbsp;次の" + string.Format("{0:d}", 25) + "件&gt;&gt;</span>";
+                    endingString = @"<span class=""nolink"">&nbsp;次の25件&gt;&gt;</span>";
                 }
 
                 Regex regexEnding = new Regex(endingString, RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -758,7 +758,7 @@ namespace niconicoSeigaGetter
                         // The href must match the encoded form exactly, so the keyword is encoded
                         // here the same way the page encodes it, then escaped so that characters
                         // such as '+' and '(' match literally.
-                        patternTotal = @"<a href=""/search/" + string.Format("{0:s}", Regex.Escape(HttpUtility.UrlEncode(searchWord))) + @"\?track=seiga_illust_keyword&target=illust"">" + @"イラスト\(([0-9]+)\)</a></div>";
+                        patternTotal = @"<a href=""/search/" + Regex.Escape(HttpUtility.UrlEncode(searchWord)) + @"\?track=seiga_illust_keyword&target=illust"">イラスト\(([0-9]+)\)</a></div>";
                     }
                     else if (searchType == SearchType.Tag)
                     {
@@ -970,7 +970,7 @@ namespace niconicoSeigaGetter
                 {
                     Process.Start(DataManager.GetInstance().FolderPath);
                 }
-                catch(Exception ex2)
+                catch (Exception)
                 {
                 }
 
@@ -994,7 +994,7 @@ namespace niconicoSeigaGetter
                 MailForm form = new MailForm();
                 form.Owner = this;
 
-                DialogResult result = form.ShowDialog();
+                form.ShowDialog();
             }
         }
 
@@ -1016,7 +1016,7 @@ namespace niconicoSeigaGetter
                         Process.Start(info.FolderPath);
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception)
                 {
                 }
             }
